@@ -18,6 +18,11 @@ namespace ElneRa.Shared
         /// <summary>
         /// 已被替換
         /// </summary>
-        Replaced = 2
+        Replaced = 2,
+
+        /// <summary>
+        /// 已延後
+        /// </summary>
+        Delayed = 3
     }
 }

@@ -39,6 +39,17 @@ namespace ElneRa.Shared
         public int SplitIndex { get; set; } = -1;
     }
 
+    public class KitchenOrderItem
+    {
+        public string ItemId           { get; set; } = Guid.NewGuid().ToString();
+        public string ItemName         { get; set; } = "";
+        public int Quantity            { get; set; }
+        public bool IsDone             { get; set; }
+        public KitchenItemStatus Status { get; set; }
+        public List<string> Modifiers  { get; set; } = new();
+        public string Station          { get; set; } = "";
+    }
+
     public class StationDto
     {
         public int StationNumber { get; set; }

@@ -328,7 +328,7 @@ public class OrderCard : ComponentBase
             var isActive = Order.Id == ActiveOrderId && item.ItemId == ActiveItemId;
             var liClass = "list-group-item fw-bold order-item";
             if (isActive) liClass += " active";
-            if (item.Status == KitchenItemStatus.Void) liClass += " text-decoration-line-through opacity-50";
+            if (item.Status == KitchenItemStatus.Voided) liClass += " text-decoration-line-through opacity-50";
 
             builder.OpenElement(2, "label");
             builder.AddAttribute(3, "class", liClass);
@@ -344,7 +344,7 @@ public class OrderCard : ComponentBase
             builder.AddAttribute(8, "checked", item.IsDone);
 
             // Void items get no change handler, so they can never be ticked from the card.
-            if (item.Status == KitchenItemStatus.Void)
+            if (item.Status == KitchenItemStatus.Voided)
             {
                 builder.AddAttribute(9, "disabled", true);
             }
@@ -366,7 +366,7 @@ public class OrderCard : ComponentBase
             builder.AddContent(10, $" {item.Quantity} {item.ItemName}");
 
             // VOID badge
-            if (item.Status == KitchenItemStatus.Void)
+            if (item.Status == KitchenItemStatus.Voided)
             {
                 builder.OpenElement(11, "span");
                 builder.AddAttribute(12, "class", "badge bg-danger ms-2");

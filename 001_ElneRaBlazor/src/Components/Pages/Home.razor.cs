@@ -34,6 +34,14 @@ public class Home : ComponentBase
         __builder.AddContent(7, localizer["SelectStation"]);
         __builder.CloseElement();
 
+        if (toastMessage != null)
+        {
+            __builder.OpenElement(16, "div");
+            __builder.AddAttribute(17, "class", "alert alert-warning m-3");
+            __builder.AddContent(18, toastMessage);
+            __builder.CloseElement();
+        }
+
         // Stays on "Loading" while the request runs, and also if the server sends JSON null. An
         // empty list shows no buttons.
         if (stations == null)

@@ -418,7 +418,7 @@ namespace ElneRa.Blazor.Components.Pages
                 builder.AddComponentParameter(208, "OnOrderDone", (Func<string, Task>)MarkOrderDone);
                 builder.AddComponentParameter(209, "OnViewOrder", (Func<string, Task>)ViewOrder);
                 builder.AddComponentParameter(210, "CloseModal", EventCallback.Factory.Create(this, CloseModal));
-                builder.AddComponentParameter(211, "CssClass", "currentSelectedCard?.CssClass");
+                builder.AddComponentParameter(211, "CssClass", currentSelectedCard?.CssClass);
                 builder.AddComponentParameter(212, "ActiveOrderId", currentSelectedCard?.Order.Id);
                 builder.AddComponentParameter(213, "ActiveItemId", activeItemId);
                 builder.CloseComponent();
