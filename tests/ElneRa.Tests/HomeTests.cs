@@ -1,0 +1,41 @@
+using Bunit;
+using ElneRa.Blazor.Components.Pages;
+
+namespace ElneRa.Tests;
+
+public class HomeTests : KdsTestContext
+{
+    [Fact]
+    public void ClickingAStationSavesItAndOpensItsOrders()
+    {
+        var cut = Render<Home>();
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll("button").Count));
+
+        cut.FindAll("button").Single(b => b.TextContent == "Entrees").Click();
+
+        Assert.Equal(["selectedStation", "Entrees"], JSInterop.VerifyInvoke("localStorage.setItem").Arguments);
+        Assert.EndsWith("/orders?station=Entrees", Nav.Uri);
+    }
+
+    [Fact]
+    public void SavedStationStillListedOpensItsOrdersDirectly()
+    {
+        JSInterop.Setup<string?>("localStorage.getItem", "selectedStation").SetResult("Grill");
+
+        var cut = Render<Home>();
+
+        cut.WaitForAssertion(() => Assert.EndsWith("/orders?station=Grill", Nav.Uri));
+    }
+
+    [Fact]
+    public void SavedStationNoLongerListedIsRemovedAndAMessageSaysSo()
+    {
+        JSInterop.Setup<string?>("localStorage.getItem", "selectedStation").SetResult("Pastry");
+
+        var cut = Render<Home>();
+
+        cut.WaitForAssertion(() => Assert.Contains("Station 'Pastry' is no longer available", cut.Markup));
+        JSInterop.VerifyInvoke("localStorage.removeItem");
+        Assert.Equal(Nav.BaseUri, Nav.Uri);
+    }
+}
