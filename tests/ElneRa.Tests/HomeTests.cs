@@ -22,9 +22,9 @@ public class HomeTests : KdsTestContext
     {
         JSInterop.Setup<string?>("localStorage.getItem", "selectedStation").SetResult("Grill");
 
-        var cut = Render<Home>();
+        Render<Home>();
 
-        cut.WaitForAssertion(() => Assert.EndsWith("/orders?station=Grill", Nav.Uri));
+        Assert.True(SpinWait.SpinUntil(() => Nav.Uri.EndsWith("/orders?station=Grill"), 5000));
     }
 
     [Fact]
