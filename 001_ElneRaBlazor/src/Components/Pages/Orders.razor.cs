@@ -80,8 +80,8 @@ namespace ElneRa.Blazor.Components.Pages
         }
 
         /// <summary>
-        /// Slices orders, not cards, using the same index and size as GetPageCards. Measurement,
-        /// hashing and the empty check work on this list.
+        /// Slices orders, not cards, using the same index and size as GetPageCards. Measurement and
+        /// hashing work on this list.
         /// </summary>
         private List<KitchenOrder> PagedOrders => FilteredOrders.Skip(_pageIndex * _pageSize).Take(_pageSize).ToList();
 
@@ -273,7 +273,8 @@ namespace ElneRa.Blazor.Components.Pages
             // ElementAtOrDefault yields null for an index of -1.
             string activeItemId = currentSelectedCard?.Order.Items.ElementAtOrDefault(currentItemIndex)?.ItemId ?? string.Empty;
 
-            if (PagedOrders.Count == 0)
+            // Pages hold cards: with a split order, a page can hold cards beyond PagedOrders.
+            if (VisibleCards.Count == 0)
             {
                 builder.OpenElement(105, "div");
                 builder.AddAttribute(106, "class", "empty-grid");
@@ -440,13 +441,15 @@ namespace ElneRa.Blazor.Components.Pages
                 StationName = s!;
 
             var url = new Uri(new Uri(NavManager.BaseUri), $"/api/stations/{StationName}");
+            // Set before the first await: the first render's OnAfterRenderAsync writes the saved
+            // browser layout into it.
+            await LoadLayoutConfig();
 
             // A failed or non-success request throws here. That stops initialization before the
             // hub handler is attached.
             var station = await Http.GetFromJsonAsync<StationDto>(url);
             _stationSound = station?.NotificationSound ?? "ding.mp3";
             HubClient.OrdersUpdated += OnOrdersChanged;
-            await LoadLayoutConfig();
             await LoadUrgencyConfig();
             await LoadOrders();
             // Flags the first render to measure the page. Splits stay off until measurement
@@ -572,7 +575,7 @@ namespace ElneRa.Blazor.Components.Pages
             // Only the newest cycle may retry or finalize.
             int thisCycle = _measurementCycleId;
 
-            _ = Task.Run(async () =>
+            _ = InvokeAsync(async () =>
             {
                 await Task.Delay(250);
 
