@@ -293,6 +293,7 @@ public class OrdersBoardTests : KdsTestContext
         var cut = RenderBoard("All", 1);
 
         Click(cut, ".badge.rounded-pill");
+        Assert.DoesNotContain("currentSelectedCard", cut.Find(".modal .order-card-content").ClassName);
         cut.InvokeAsync(() => cut.Find($".modal #item-{order.Items[1].ItemId} input").Change(true)).Wait();
 
         cut.WaitForAssertion(async () => Assert.True(await ServerItemDone(order, 1)));
