@@ -57,7 +57,7 @@ public static class Program
     {
         app.MapGet("/api/stations", (StationCatalog catalog) => catalog.Stations.Select(s => s.StationAlias));
         app.MapGet("/api/stations/urgency", (string alias, StationCatalog catalog) =>
-            catalog.Find(alias) is null ? Results.NotFound() : Results.Ok(catalog.UrgencyFor(alias)));
+            catalog.Find(alias) is { } station ? Results.Ok(catalog.UrgencyFor(station)) : Results.NotFound());
         app.MapGet("/api/stations/config", (string alias, OrderStore store) => store.GetLayout(alias));
         app.MapPut("/api/stations/config", (LayoutConfig config, OrderStore store) =>
         {

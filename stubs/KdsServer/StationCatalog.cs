@@ -22,5 +22,5 @@ public class StationCatalog
     public StationDto? Find(string alias) =>
         Stations.FirstOrDefault(s => s.StationAlias.Equals(alias, StringComparison.OrdinalIgnoreCase));
 
-    public UrgencyConfig UrgencyFor(string alias) => Urgency with { StationAlias = Find(alias)!.StationAlias };
+    public UrgencyConfig UrgencyFor(StationDto station) => Urgency with { StationAlias = station.StationAlias };
 }

@@ -28,7 +28,6 @@ public class PagesTests : KdsTestContext
     [Fact]
     public void FontScaleSliderSetsTheScale()
     {
-        JSInterop.Setup<double>("getFontScale").SetResult(1.0);
         var cut = Render<FontScaleTest>();
 
         cut.Find("input[type=range]").Input("1.3");
