@@ -1,17 +1,18 @@
 using Bunit;
 using ElneRa.Blazor.Components.Pages;
+using Microsoft.AspNetCore.Components.Web;
 
 namespace ElneRa.Tests;
 
 public class HomeTests : KdsTestContext
 {
     [Fact]
-    public void ClickingAStationSavesItAndOpensItsOrders()
+    public async Task ClickingAStationSavesItAndOpensItsOrders()
     {
         var cut = Render<Home>();
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll("button").Count));
 
-        cut.FindAll("button").Single(b => b.TextContent == "Entrees").Click();
+        await cut.FindAll("button").Single(b => b.TextContent == "Entrees").ClickAsync(new MouseEventArgs());
 
         Assert.Equal(["selectedStation", "Entrees"], JSInterop.VerifyInvoke("localStorage.setItem").Arguments);
         Assert.EndsWith("/orders?station=Entrees", Nav.Uri);

@@ -237,6 +237,26 @@ public class OrdersBoardTests : KdsTestContext
     }
 
     [Fact]
+    public async Task TallOrderOnTheBoardWhenItOpensStaysSplitWhenTheBrowserAnswersLate()
+    {
+        await PostOrder(13, ("A", "Entrees"), ("B", "Entrees"), ("C", "Entrees"), ("D", "Entrees"));
+        JSInterop.Setup<double>("getGridCellHeight").SetResult(450);
+        JSInterop.Setup<int>("getColumnsForWidth", _ => true).SetResult(4);
+        JSInterop.Setup<int[]>("measureOrderItemHeightsWithin", _ => true).SetResult([150, 150, 150, 150]);
+        // Unanswered until the measurement pass has split the order, as a slow browser would.
+        var layout = JSInterop.Setup<string>("getLayoutConfig");
+        Nav.Open("orders?station=All");
+
+        var cut = Render<Orders>();
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".continuation")));
+        await cut.InvokeAsync(() => layout.SetResult("Classic"));
+        // Queued behind the rest of the first render's work, so it runs once that has rendered.
+        await cut.InvokeAsync(() => { });
+
+        Assert.Single(cut.FindAll(".continuation"));
+    }
+
+    [Fact]
     public async Task OrdersThatReportNoHeightsSplitByTheAverageItemHeight()
     {
         await PostOrder(12, ("Soup", "Entrees"), ("Tea", "Entrees"));

@@ -5,6 +5,7 @@ using ElneRa.Blazor.Components;
 using ElneRa.Blazor.Components.Pages;
 using ElneRa.Blazor.Dtos;
 using ElneRa.Shared;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace ElneRa.Tests;
@@ -18,7 +19,7 @@ public class PagesTests : KdsTestContext
         cut.WaitForAssertion(() => Assert.Equal("Entrees", cut.Find(".input-text").GetAttribute("value")));
         Assert.Equal("Classic", cut.Find(".input-select").GetAttribute("value"));
 
-        cut.Find(".input-select").Change("Tiled");
+        await cut.Find(".input-select").ChangeAsync(new ChangeEventArgs { Value = "Tiled" });
         await cut.Find(".btn-save").ClickAsync(new MouseEventArgs());
 
         var saved = await Api.GetFromJsonAsync<StationLayoutConfig>("api/stations/config?alias=Entrees");
@@ -26,11 +27,11 @@ public class PagesTests : KdsTestContext
     }
 
     [Fact]
-    public void FontScaleSliderSetsTheScale()
+    public async Task FontScaleSliderSetsTheScale()
     {
         var cut = Render<FontScaleTest>();
 
-        cut.Find("input[type=range]").Input("1.3");
+        await cut.Find("input[type=range]").InputAsync(new ChangeEventArgs { Value = "1.3" });
 
         Assert.Equal(1.3, JSInterop.Invocations["setFontScale"].Last().Arguments[0]);
         Assert.Equal("1.3 ×", cut.Find("span").TextContent);
@@ -47,7 +48,7 @@ public class PagesTests : KdsTestContext
     }
 
     [Fact]
-    public void SplitViewShowsEachMappedSectionPaged()
+    public async Task SplitViewShowsEachMappedSectionPaged()
     {
         JSInterop.Setup<int>("getColumnsForWidth", _ => true).SetResult(1);
         var orders = new[] { "Dine In", "Dine In", "Dine In", "Take Out", "Delivery" }
@@ -62,7 +63,7 @@ public class PagesTests : KdsTestContext
         var sections = cut.FindAll(".split-section");
         Assert.Equal(["Top Orders", "Bottom Orders"], sections.Select(s => s.QuerySelector("h4")!.TextContent));
         Assert.Equal(2, sections[0].QuerySelectorAll(".split-card").Length);
-        cut.FindAll(".split-section")[0].QuerySelectorAll(".pager button")[1].Click();
+        await cut.FindAll(".split-section")[0].QuerySelectorAll(".pager button")[1].ClickAsync(new MouseEventArgs());
         Assert.Single(cut.FindAll(".split-section")[0].QuerySelectorAll(".split-card"));
         Assert.DoesNotContain("#5", cut.Markup);
     }

@@ -1,5 +1,6 @@
 using Bunit;
 using ElneRa.Blazor.Components;
+using Microsoft.AspNetCore.Components.Web;
 
 namespace ElneRa.Tests;
 
@@ -16,16 +17,16 @@ public class RecallTests : KdsTestContext
 
         cut.WaitForAssertion(() => Assert.Equal(10, cut.FindAll("tbody tr").Count));
         Assert.Contains("Page 1 of 2", cut.Find(".pagination").TextContent);
-        cut.FindAll(".page-link")[2].Click();
+        await cut.FindAll(".page-link")[2].ClickAsync(new MouseEventArgs());
         Assert.Equal(2, cut.FindAll("tbody tr").Count);
         Assert.Contains("Page 2 of 2", cut.Find(".pagination").TextContent);
 
-        cut.Find("tbody button").Click();
+        await cut.Find("tbody button").ClickAsync(new MouseEventArgs());
         Assert.Contains("#2", cut.Find(".modal").TextContent);
-        cut.Find(".modal .btn-close").Click();
+        await cut.Find(".modal .btn-close").ClickAsync(new MouseEventArgs());
         Assert.Empty(cut.FindAll(".modal"));
 
-        cut.Find("button.btn-secondary").Click();
+        await cut.Find("button.btn-secondary").ClickAsync(new MouseEventArgs());
         Assert.EndsWith("/orders?station=All", Nav.Uri);
     }
 
@@ -37,7 +38,8 @@ public class RecallTests : KdsTestContext
 
         var cut = Render<RecallLastOrder>();
 
-        cut.WaitForAssertion(() => cut.Find("button.btn-primary").Click());
+        cut.WaitForAssertion(() => cut.Find("button.btn-primary"));
+        await cut.Find("button.btn-primary").ClickAsync(new MouseEventArgs());
         Assert.Contains("#13", cut.Find(".modal").TextContent);
         Assert.Single(cut.FindAll(".modal .done-overlay-light"));
     }

@@ -833,6 +833,10 @@ namespace ElneRa.Blazor.Components.Pages
                 }
             }
 
+            // The heights are applied, so no order waits for measurement any more and a later
+            // selective rebuild keeps the splits.
+            _needsMeasurement.Clear();
+
             // ✅ FORCE GUARANTEED REBUILD
             _applySplits = layoutConfig?.LayoutMode == "Classic" ? true : false;
             RebuildVisibleCards();  // Synchronous rebuild
