@@ -129,6 +129,26 @@ public class OrdersBoardTests : KdsTestContext
     }
 
     [Fact]
+    public async Task OrderFinishedWhileTheServersUpdateArrivesFirstStillShowsDoneAndReplyOpensIt()
+    {
+        var release = new TaskCompletionSource();
+        FinishAnswersHeldUntil = release.Task;
+        await PostOrder(12, ("Ribeye", "Entrees"));
+        await PostOrder(13, ("Burger", "Grill"));
+        var cut = RenderBoard("All", 2);
+
+        await cut.InvokeAsync(() => cut.Find(".urgency-badge").ParentElement!.Click());
+        // The board has reloaded on the server's update while its own request waits.
+        cut.WaitForAssertion(() => Assert.True(Tickets(cut).Count == 1 || cut.FindAll(".done-overlay").Count == 1));
+        release.SetResult();
+
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".done-overlay")));
+        cut.WaitForAssertion(() => Assert.Equal(["#13"], Tickets(cut)));
+        Click(cut, ".sidebar button", 1);
+        Assert.Contains("#12", cut.Find(".modal").TextContent);
+    }
+
+    [Fact]
     public async Task EnterFinishesTheSelectedCard()
     {
         await PostOrder(12, ("Ribeye", "Entrees"));
@@ -214,6 +234,12 @@ public class OrdersBoardTests : KdsTestContext
 
         Assert.Equal("Classic", JSInterop.VerifyInvoke("setLayoutConfig").Arguments[0]);
         cut.WaitForAssertion(() => Assert.Equal(2, cut.Find(".classic-grid").Children.Length));
+
+        // From Classic's last page, Tiled's larger page holds every card on page 1.
+        Click(cut, ".pager-center button", 1);
+        Click(cut, ".sidebar button", 3);
+        cut.WaitForAssertion(() => Assert.Equal(3, Tickets(cut).Count));
+        Assert.Equal("Page 1 of 1", cut.Find(".pager-center span").TextContent);
     }
 
     [Fact]
@@ -234,6 +260,8 @@ public class OrdersBoardTests : KdsTestContext
         Assert.Equal("Page 1 of 2", cut.Find(".pager-center span").TextContent);
         Click(cut, ".pager-center button", 1);
         cut.WaitForAssertion(() => Assert.Equal(["#14"], Tickets(cut)));
+        Click(cut, ".badge.rounded-pill");
+        Assert.Contains("#14", cut.Find(".modal").TextContent);
     }
 
     [Fact]

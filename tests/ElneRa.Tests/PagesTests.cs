@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Json;
 using Bunit;
 using ElneRa.Blazor;
@@ -35,6 +36,12 @@ public class PagesTests : KdsTestContext
 
         Assert.Equal(1.3, JSInterop.Invocations["setFontScale"].Last().Arguments[0]);
         Assert.Equal("1.3 ×", cut.Find("span").TextContent);
+
+        // A comma-decimal server culture: the slider still sends and is given dot decimals.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        await cut.Find("input[type=range]").InputAsync(new ChangeEventArgs { Value = "1.2" });
+        Assert.Equal(1.2, JSInterop.Invocations["setFontScale"].Last().Arguments[0]);
+        Assert.Equal("1.2", cut.Find("input[type=range]").GetAttribute("value"));
     }
 
     [Fact]
@@ -66,6 +73,11 @@ public class PagesTests : KdsTestContext
         await cut.FindAll(".split-section")[0].QuerySelectorAll(".pager button")[1].ClickAsync(new MouseEventArgs());
         Assert.Single(cut.FindAll(".split-section")[0].QuerySelectorAll(".split-card"));
         Assert.DoesNotContain("#5", cut.Markup);
+
+        // A finished order shrinks the section to one page while its last page is shown.
+        cut.Render(p => p.Add(v => v.Orders, orders.Skip(1).ToList()));
+        Assert.Equal("Page 1 of 1", cut.Find(".split-section .pager span").TextContent);
+        Assert.Equal(2, cut.FindAll(".split-section")[0].QuerySelectorAll(".split-card").Length);
     }
 
     [Fact]

@@ -23,7 +23,7 @@ namespace ElneRa.Blazor.Components
         {
             // A leading slash resolves from the host root, so any path segment in BaseUri is
             // dropped.
-            var url = new Uri(new Uri(NavManager.BaseUri),string.IsNullOrEmpty(Station) ? $"/api/orders/recall" : $"/api/orders/recall?station={Station}");
+            var url = new Uri(new Uri(NavManager.BaseUri),string.IsNullOrEmpty(Station) ? $"/api/orders/recall" : $"/api/orders/recall?station={Uri.EscapeDataString(Station)}");
             DoneOrders = await Http.GetFromJsonAsync<List<KitchenOrder>>(url);
             // Rounds up so a partial page still counts, e.g. 23 orders at 10 per page gives 3
             // pages. With no orders it gives 0.

@@ -24,7 +24,9 @@ namespace ElneRa.Blazor.Components
                     OrderTypePositions.TryGetValue(o.OrderType, out var pos) && pos == position).ToList();
 
                 // Page indexes are kept per section, so Top and Bottom page independently. With 3
-                // columns, PageSize is 6, and page 2 (index 1) shows items 6 to 11.
+                // columns, PageSize is 6, and page 2 (index 1) shows items 6 to 11. A section that
+                // shrank below its stored page is pulled back to its last page.
+                PageIndex[position] = Math.Min(PageIndex[position], Math.Max(0, TotalPages(group.Count) - 1));
                 var paginated = group.Skip(PageIndex[position] * PageSize).Take(PageSize).ToList();
 
                 // An empty section renders nothing, not even its header or pager, though its page
@@ -117,7 +119,8 @@ namespace ElneRa.Blazor.Components
                 int cols = await JS.InvokeAsync<int>("getColumnsForWidth", scale);
                 _columns = cols;
                 // Needed because _columns changed after rendering and PageSize depends on it. If
-                // the page size shrinks, a stored page index may end up past the new last page.
+                // the page size grows, the render pulls a stored page index back to the new last
+                // page.
                 StateHasChanged();
             }
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -23,7 +24,7 @@ public class FontScaleTest : ComponentBase, IDisposable
         __builder.AddAttribute(4, "min", "0.8");
         __builder.AddAttribute(5, "max", "1.6");
         __builder.AddAttribute(6, "step", "0.1");
-        __builder.AddAttribute(7, "value", fontScale);
+        __builder.AddAttribute(7, "value", fontScale.ToString(CultureInfo.InvariantCulture));
         __builder.AddAttribute(8, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, OnFontScaleChanged));
         __builder.CloseElement();
         __builder.AddMarkupContent(9, "\r\n");
@@ -54,9 +55,9 @@ public class FontScaleTest : ComponentBase, IDisposable
 
     private async Task OnFontScaleChanged(ChangeEventArgs e)
     {
-        // If the text does not parse as a number, the scale stays as it was. Parsing uses the
-        // current culture.
-        if (double.TryParse(e.Value?.ToString(), out var newScale))
+        // If the text does not parse as a number, the scale stays as it was. The slider sends a
+        // dot-decimal value whatever the server's culture.
+        if (double.TryParse(e.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var newScale))
         {
             fontScale = newScale;
             await JS.InvokeVoidAsync("setFontScale", fontScale);

@@ -95,7 +95,7 @@ public class Home : ComponentBase
                 if (stations != null && stations.Contains(savedStation))
                 {
                     // Station exists, navigate
-                    NavManager.NavigateTo($"/orders?station={savedStation}");
+                    NavManager.NavigateTo($"/orders?station={Uri.EscapeDataString(savedStation)}");
                 }
                 else
                 {
@@ -113,7 +113,7 @@ public class Home : ComponentBase
         // The choice is stored before navigating, so the next visit to "/" goes straight to this
         // station.
         await JS.InvokeVoidAsync("localStorage.setItem", "selectedStation", station);
-        NavManager.NavigateTo($"/orders?station={station}");
+        NavManager.NavigateTo($"/orders?station={Uri.EscapeDataString(station)}");
     }
 
     private sealed class InteractiveServerRenderModeAttribute : RenderModeAttribute

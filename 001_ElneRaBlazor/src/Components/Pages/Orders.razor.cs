@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Http;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
+using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -80,10 +81,11 @@ namespace ElneRa.Blazor.Components.Pages
         }
 
         /// <summary>
-        /// Slices orders, not cards, using the same index and size as GetPageCards. Measurement and
-        /// hashing work on this list.
+        /// The orders behind this page's cards, sliced with the same index and size as
+        /// GetPageCards, so a split order that pushes cards onward is counted as two. Measurement,
+        /// hashing and opening an order work on this list.
         /// </summary>
-        private List<KitchenOrder> PagedOrders => FilteredOrders.Skip(_pageIndex * _pageSize).Take(_pageSize).ToList();
+        private List<KitchenOrder> PagedOrders => ExpandOrdersToCards(FilteredOrders, _applySplits).Skip(_pageIndex * _pageSize).Take(_pageSize).Select(c => c.Order).Distinct().ToList();
 
         private readonly Dictionary<string, int[]> _measuredItemHeights = new();
         /// <summary>
@@ -179,7 +181,7 @@ namespace ElneRa.Blazor.Components.Pages
             builder.AddAttribute(39, "style", "width: 66px;height:46px;");
             builder.AddAttribute(40, "class", "btn btn-primary btn-sm m-2");
             builder.AddAttribute(41, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                (Action)(() => NavManager.NavigateTo("/recall-orders?station=" + StationName, false, false))));
+                (Action)(() => NavManager.NavigateTo("/recall-orders?station=" + Uri.EscapeDataString(StationName), false, false))));
             builder.OpenElement(42, "div");
             builder.AddAttribute(43, "class", "fs-3");
             builder.OpenComponent<Blazicon>(44);
@@ -440,7 +442,7 @@ namespace ElneRa.Blazor.Components.Pages
             if (QueryHelpers.ParseQuery(uri.Query).TryGetValue("station", out var s))
                 StationName = s!;
 
-            var url = new Uri(new Uri(NavManager.BaseUri), $"/api/stations/{StationName}");
+            var url = new Uri(new Uri(NavManager.BaseUri), $"/api/stations/{Uri.EscapeDataString(StationName)}");
             // Set before the first await: the first render's OnAfterRenderAsync writes the saved
             // browser layout into it.
             await LoadLayoutConfig();
@@ -452,6 +454,7 @@ namespace ElneRa.Blazor.Components.Pages
             HubClient.OrdersUpdated += OnOrdersChanged;
             await LoadUrgencyConfig();
             await LoadOrders();
+            _lastOrderIds = FilteredOrders.Select(o => o.Id).ToHashSet();
             // Flags the first render to measure the page. Splits stay off until measurement
             // finishes, so the first paint shows every order as a full card.
             _ordersChanged = true;
@@ -885,8 +888,8 @@ namespace ElneRa.Blazor.Components.Pages
                 await LoadOrders();
 
                 var currentIds = FilteredOrders.Select(o => o.Id).ToHashSet();
-                // _lastOrderIds starts empty and is only updated here. The first hub event after
-                // load therefore counts every listed order as new.
+                // _lastOrderIds is seeded with the loaded orders, so only orders that arrived
+                // since the last event count as new.
                 var newOrders = currentIds.Except(_lastOrderIds).ToList();
               
                 if (newOrders.Any() && !muteSound)
@@ -915,7 +918,8 @@ namespace ElneRa.Blazor.Components.Pages
                 // the page count moved.
                 if (beforeHash == afterHash && oldTotalPages == newTotalPages)
                 {
-                    if (this._ordersChanged)
+                    // A new order on another page still changes the count and that page.
+                    if (this._ordersChanged || newOrders.Any())
                     {
                         StateHasChanged();
                     }
@@ -997,14 +1001,22 @@ namespace ElneRa.Blazor.Components.Pages
             // Enter with no selection arrives here with an empty id and does nothing.
             if (string.IsNullOrEmpty(orderId)) return;
 
+            // Registered before the request — the server's update can reach the board first,
+            // and LoadOrders reads PendingDoneAnimation when deciding which completed orders to
+            // include, so the order stays for its animation.
+            PendingDoneAnimation.Add(orderId);
+
             var url = new Uri(new Uri(NavManager.BaseUri), $"api/orders/{orderId}/done");
             var response = await Http.PutAsync(url, null);
-            // Nothing changes locally unless the server accepted the completion.
-            if (!response.IsSuccessStatusCode) return;
 
             // Grab the order before removing
             var order = FilteredOrders.FirstOrDefault(o => o.Id == orderId);
-            if (order == null) return;
+            // Nothing changes locally unless the server accepted the completion.
+            if (!response.IsSuccessStatusCode || order == null)
+            {
+                PendingDoneAnimation.Remove(orderId);
+                return;
+            }
 
             // 1. Optimistically update — MUST be isDone=true so a later
             // LoadOrders can't clobber it with a stale server response.
@@ -1013,11 +1025,6 @@ namespace ElneRa.Blazor.Components.Pages
             LastOrderDone = order;
             // Closes any open detail modal so it does not keep showing the finishing order.
             CloseModal();
-
-            // 2. Register before reloading — LoadOrders reads
-            // PendingDoneAnimation when deciding which completed orders to include, so it
-            // must be populated first.
-            PendingDoneAnimation.Add(order.Id);
 
             // 2b. Store in local snapshot — LoadOrders reads this when the server
             // no longer returns the order (covers the update + reload endpoint race).
@@ -1091,7 +1098,7 @@ namespace ElneRa.Blazor.Components.Pages
 
         private async Task LoadUrgencyConfig()
         {
-            var url = new Uri(new Uri(NavManager.BaseUri), "/api/stations/urgency?alias=" + StationName);
+            var url = new Uri(new Uri(NavManager.BaseUri), "/api/stations/urgency?alias=" + Uri.EscapeDataString(StationName));
             var resp = await Http.GetFromJsonAsync<UrgencyConfigDto>(url);
             this.urgencyConfig = resp;
         }
@@ -1143,6 +1150,8 @@ namespace ElneRa.Blazor.Components.Pages
             // layoutConfig drives rendering and paging, while layoutMode drives the sidebar icon.
             // Both must change together.
             layoutConfig.LayoutMode = layoutMode;
+            // Tiled holds twice the cards a page, so the last page may now lie past the end.
+            _pageIndex = Math.Min(_pageIndex, Math.Max(0, _totalPages - 1));
 
             // Refresh view
             _ordersChanged = true;
@@ -1192,7 +1201,7 @@ namespace ElneRa.Blazor.Components.Pages
 
         private async Task OnFontScaleChanged(ChangeEventArgs e)
         {
-            if (double.TryParse(e.Value?.ToString(), out var v))
+            if (double.TryParse(e.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var v))
             {
                 fontScale = v;
                 await JS.InvokeVoidAsync("setFontScale", fontScale);
@@ -1208,6 +1217,9 @@ namespace ElneRa.Blazor.Components.Pages
         public void OnFontScaleChangedFromJs(int columns)
         {
             this._columns = columns;
+            // The page size follows the columns: the next render rebuilds the page's cards.
+            _pageIndex = Math.Min(_pageIndex, Math.Max(0, _totalPages - 1));
+            _ordersChanged = true;
             StateHasChanged();          // repaint grid with new columns
         }
 
